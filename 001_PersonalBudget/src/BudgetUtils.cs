@@ -124,8 +124,12 @@ namespace PersonalBudget
         /// </summary>
         public static class ReportSettings
         {
-            public enum ReportType { graph, table, pie }
-            public enum GroupByType { category, expense }
+            /// <summary>
+            /// The report pages name each type and grouping by what it shows; reports.xaml.cs passes the
+            /// short names (type=graph|table|pie), so both names stand for one value.
+            /// </summary>
+            public enum ReportType { graph, table, pie, DynamicsOfExpenses = graph, ExpensesByGroups = table, StructureOfExpenses = pie }
+            public enum GroupByType { category, expense, ByGroups = category, Categories = category, ByGroupsWithExpenses = expense }
 
             public static ReportType Type { get; set; }
             public static DateTime DateFrom { get; set; }

@@ -8,9 +8,7 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.IO;
 using System.Windows.Media.Imaging;
-using BudgetUtils.ImageUtils;
 using System.Data.Linq;
-using DataLayer;
 using PersonalBudget.Localization;
 
 namespace PersonalBudget

@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using PersonalBudget.Localization;
 using System.ComponentModel;
-using BudgetUtils;
 
 namespace PersonalBudget
 {

@@ -139,7 +139,7 @@ namespace PersonalBudget
                     isNew = true;
             }
 
-            PageTitle.Text = (isNew) ? AppResources.EDITPAGE_TITLE_NEW_ACCOUNT : AppResources.EDITPAGE_TITLE_EDIT_ACCOUNT;
+            PageTitle.Text = (isNew) ? AppResources.EDITPAGE_TITLE_NEW_EXPENSE_GROUP : AppResources.EDITPAGE_TITLE_EDIT_EXPENSE_GROUP;
                 
         }
 

@@ -9,7 +9,6 @@ using Microsoft.Phone.Shell;
 using System.Windows.Resources;
 using PersonalBudget.Localization;
 using System.Globalization;
-using DataLayer;
 
 namespace PersonalBudget
 {

@@ -21,8 +21,6 @@ namespace PersonalBudget.ReportPages
         {
             InitializeComponent();
 
-            Period.ItemsSource = periods;
-
             ApplicationBarIconButton appbarApply = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
             // Application bar buttons are not elements in the visual tree, so their text is
             // localized here rather than bound in XAML.
@@ -85,6 +83,9 @@ namespace PersonalBudget.ReportPages
             {
                 Item p = new Item (AppResources.REPORT_GRAPH_WEEK, "W");
                 p = (Item)Profile.GetValue ("ReportPeriod" + GlobalVariables.ReportSettings.Type);
+                // Bound once OnNavigatedTo has filled the list, and after the saved period is read:
+                // binding selects the first item, whose handler saves it over the saved one.
+                Period.ItemsSource = periods;
                 // First throws when the saved value is not in this page's list, for example "C" on
                 // the dynamics report, which has no custom entry. A missing or non-Item profile
                 // value also throws. Both fall back to week below.
@@ -92,6 +93,7 @@ namespace PersonalBudget.ReportPages
             }
             catch (System.Exception)
             {
+                Period.ItemsSource = periods;
                 Period.SelectedItem = Period.Items.OfType<Item> ().First (i => (i.Value == "W"));
             }
 

@@ -113,13 +113,13 @@ namespace PersonalBudget
                     // the confirmation only appears for groups that can really be deleted.
                     if (sigings.Count() > 0)
                     {
-                        MessageBox.Show(AppResources.MESSAGE_ERROR_USED_EXPENSE_GROUP);
+                        MessageBox.Show(String.Format(AppResources.MESSAGE_ERROR_USED_EXPENSE_GROUP, selectedCategory.Name));
                     }
                     else if (resultstr != null)
                     {
                         try
                         {
-                            var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_EXPENSE_GROUP, "", MessageBoxButton.OKCancel);
+                            var result = MessageBox.Show(String.Format(AppResources.MESSAGE_CONFIRM_DELETING_EXPENSE_GROUP, selectedCategory.Name), "", MessageBoxButton.OKCancel);
                             if (result == MessageBoxResult.OK)
                             {
                                 db.Categories.DeleteOnSubmit(resultstr);
@@ -331,7 +331,7 @@ namespace PersonalBudget
             // own data context.
             if (!IsUsedExpense(selectedExpense))
             {
-                var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_EXPENSE, "", MessageBoxButton.OKCancel);
+                var result = MessageBox.Show(String.Format(AppResources.MESSAGE_CONFIRM_DELETING_EXPENSE, selectedExpense.Name), "", MessageBoxButton.OKCancel);
                 if (result == MessageBoxResult.OK)
                 {
                     using (TransactionDataContext db = new TransactionDataContext())
@@ -369,7 +369,7 @@ namespace PersonalBudget
             }
             else
             {
-                MessageBox.Show(AppResources.MESSAGE_ERROR_USED_EXPENSE);
+                MessageBox.Show(String.Format(AppResources.MESSAGE_ERROR_USED_EXPENSE, selectedExpense.Name));
             }
         }
         private bool IsUsedExpense(TransactionItem selectedExpense)

@@ -77,6 +77,8 @@ namespace PersonalBudget
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+                GlobalVariables.needUpdateDate = true;
             string test;
             // A missing or unparsable "new" value leaves the page in create mode.
             if (this.NavigationContext.QueryString.TryGetValue("new", out test))
@@ -145,8 +147,8 @@ namespace PersonalBudget
                 RevenueDescription.Text = editableRevenue.Description;
                 RevenueSum.Text = editableRevenue.Sum.ToString();
                 // The date is copied from the stored entry only once per visit. The flag is reset
-                // here and set again in ReturnToMainPage, so a date picked in the DatePicker's own
-                // page is not overwritten when this page is shown again.
+                // here and set again when the page is navigated to anew, so a date picked in the
+                // DatePicker's own page is not overwritten when this page is shown again.
                 if (GlobalVariables.needUpdateDate)
                 {
                     RevenueDate.Value = editableRevenue.Date;
@@ -240,14 +242,14 @@ namespace PersonalBudget
                         {
                             rev = (from t in db.Revenues where t.RevenueId == editableRevenue.RevenueId select t).Single();
                             rev.Description = RevenueDescription.Text;
+                            // The old amount leaves the old account before the entry moves, and the
+                            // new amount goes to the chosen one. On the same account this nets the
+                            // difference: 100 changed to 150 adds 50.
+                            rev.Account.Sum -= rev.Sum;
                             rev.Account = (from t in db.Accounts
                                            where t.AccountId == ((Account)RevenueAccount.SelectedItem).AccountId
                                            select t).Single();
-                            // Adds only the difference to the balance. For example, an entry
-                            // changed from 100 to 150 adds 50, and one changed from 100 to 80
-                            // subtracts 20. rev.Sum must still hold the old amount here, so this
-                            // line has to run before rev.Sum is overwritten.
-                            account.Sum += sum - rev.Sum;
+                            account.Sum += sum;
                             rev.Sum = sum;
                             rev.Name = rev.Account.Name;
                             rev.Date = RevenueDate.Value.Value.Date;

@@ -98,6 +98,9 @@ namespace PersonalBudget {
 
 		protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e) {
 			base.OnNavigatedTo(e);
+			if (e.NavigationMode == NavigationMode.New) {
+				GlobalVariables.needUpdateDate = true;
+			}
 
 			isPlanned = IsPlannedSpending();
 
@@ -211,8 +214,8 @@ namespace PersonalBudget {
 				}
 			}
 
-			// ReturnToMainPage sets this flag. The stored date is loaded only on the first visit
-			// after that, so coming back from a sub-page keeps the date the user changed.
+			// OnNavigatedTo sets this flag on a new visit. The stored date is loaded only then, so
+			// coming back from a sub-page keeps the date the user changed.
 			if (GlobalVariables.needUpdateDate == true) {
 				this.SpendingDate.Value = currentSpending.Date;
 				GlobalVariables.needUpdateDate = false;

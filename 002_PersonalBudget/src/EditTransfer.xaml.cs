@@ -83,6 +83,8 @@ namespace PersonalBudget
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            if (e.NavigationMode == NavigationMode.New)
+                GlobalVariables.needUpdateDate = true;
 
             #region Define if this transfer is New
             // TryParse writes isNew even when it fails. If the key is present and unparsable,
@@ -142,7 +144,13 @@ namespace PersonalBudget
 
         private void FillTextBlocks(Transfer currentTransfer)
         {
-            this.TransferDate.Value = currentTransfer.Date;
+            // The stored date is copied once per visit, so a date picked in the DatePicker's own
+            // page is kept when this page shows again.
+            if (GlobalVariables.needUpdateDate)
+            {
+                this.TransferDate.Value = currentTransfer.Date;
+                GlobalVariables.needUpdateDate = false;
+            }
             this.TransferDescrition.Text = currentTransfer.Description;
             this.TransferSum.Text = currentTransfer.Sum.ToString();
             using (TransactionDataContext db = new TransactionDataContext())

@@ -1082,7 +1082,7 @@ namespace PersonalBudget
 
         private void DeleteSpendingMI_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_SPENDING, "", MessageBoxButton.OKCancel);
+            var result = MessageBox.Show(string.Format(AppResources.MESSAGE_CONFIRM_DELETING_SPENDING, ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Spending).Name), "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
                 using (TransactionDataContext db = new TransactionDataContext())
@@ -1123,7 +1123,8 @@ namespace PersonalBudget
         private void UpdateSpendings(TransactionDataContext db){
             _spendings.Clear();
             foreach (var spending in db.Spendings.Select(t => t)){
-                _spendings.Add(spending);
+                if (spending.Date.Date <= DateTime.Now.Date.Date)
+                    _spendings.Add(spending);
             }
             lbSpendings.ItemsSource = Spendings;
         }
@@ -1158,7 +1159,7 @@ namespace PersonalBudget
 
         private void DeleteRevenueMI_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-           var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_REVENUE, "", MessageBoxButton.OKCancel);
+           var result = MessageBox.Show(string.Format(AppResources.MESSAGE_CONFIRM_DELETING_REVENUE, ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Revenue).Name), "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
                 using (TransactionDataContext db = new TransactionDataContext())
@@ -1185,6 +1186,7 @@ namespace PersonalBudget
                         UpdateRevenues(db);                        
                         UpdateAccounts(db);
                         tbRevenueSum.Text = (consumedSum - deletingSum).ToString("G").Replace(",", ".");
+                        tbAccountSum.Text = (double.Parse(tbAccountSum.Text, NumberStyles.Any, CultureInfo.InvariantCulture) - deletingSum).ToString("G").Replace(",", ".");
                     }
                 }
             }
@@ -1217,7 +1219,7 @@ namespace PersonalBudget
                     // those entries point to it.
                     if (!AccountIsUsed(selectedAccount)) DeleteAccount(selectedAccount);
                     else
-                        MessageBox.Show(AppResources.MESSAGE_ERROR_USED_ACCOUNT);
+                        MessageBox.Show(string.Format(AppResources.MESSAGE_ERROR_USED_ACCOUNT, selectedAccount.Name));
                     break;
                 case "edit":
                 case "изменить":
@@ -1233,7 +1235,7 @@ namespace PersonalBudget
 
         private void DeleteAccount(Account selectedAccount)
         {
-            var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_ACCOUNT, "", MessageBoxButton.OKCancel);
+            var result = MessageBox.Show(string.Format(AppResources.MESSAGE_CONFIRM_DELETING_ACCOUNT, selectedAccount.Name), "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
                 using (TransactionDataContext db = new TransactionDataContext())
@@ -1294,7 +1296,7 @@ namespace PersonalBudget
 
         private void PlannedSpending_Delete_MenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_SPENDING, "", MessageBoxButton.OKCancel);
+            var result = MessageBox.Show(string.Format(AppResources.MESSAGE_CONFIRM_DELETING_SPENDING, ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Spending).Name), "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
                 using (TransactionDataContext db = new TransactionDataContext())
@@ -1305,7 +1307,7 @@ namespace PersonalBudget
                     {
                         int deletingSpendingId = ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Spending).SpendingId;
                         double tb = 0;
-                        double.TryParse(tbSpendingSum.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out tb);
+                        double.TryParse(tbPlannedSpendingsSum.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out tb);
                         Spending deletingSpending = db.Spendings.Where(t => t.SpendingId == deletingSpendingId).Select(t => t).FirstOrDefault();
                         double extSum = deletingSpending.Sum;
                         Account account = db.Accounts.Where(t => t.AccountId == deletingSpending.Account.AccountId).First();
@@ -1322,7 +1324,8 @@ namespace PersonalBudget
                         // as it was.
                         UpdatePlanSpendings(db);
                         UpdateAccounts(db);
-                        tbSpendingSum.Text = (tb - extSum).ToString("G").Replace(",", ".");
+                        tbPlannedSpendingsSum.Text = (tb - extSum).ToString("G").Replace(",", ".");
+                        tbAccountSum.Text = (double.Parse(tbAccountSum.Text, NumberStyles.Any, CultureInfo.InvariantCulture) + extSum).ToString("G").Replace(",", ".");
                     }
                 }
             }
@@ -1340,10 +1343,10 @@ namespace PersonalBudget
 
         private void Transfer_Delete_MenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var result = MessageBox.Show(AppResources.MESSAGE_CONFIRM_DELETING_TRANSFER, "", MessageBoxButton.OKCancel);
+            Transfer selectedTransfer = (Transfer)(sender as Microsoft.Phone.Controls.MenuItem).DataContext;
+            var result = MessageBox.Show(string.Format(AppResources.MESSAGE_CONFIRM_DELETING_TRANSFER, selectedTransfer.FromAccount.Name, selectedTransfer.ToAccount.Name), "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
-                Transfer selectedTransfer = (Transfer)(sender as Microsoft.Phone.Controls.MenuItem).DataContext;
                 try
                 {
                     using (TransactionDataContext db = new TransactionDataContext())

@@ -86,9 +86,12 @@ namespace PersonalBudget
                 if (!bool.TryParse(test, out isNew))
                 {
                     isNew = true;
-                    RevenueDate.Value = GlobalVariables.currentStartDate;
                 }
             }
+            // A new revenue starts on the current start date; coming back from the date picker's
+            // page keeps the picked date.
+            if (isNew && e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+                RevenueDate.Value = GlobalVariables.currentStartDate;
 
             // Edit mode needs a "revenueid" that parses as an int. Otherwise the page falls back
             // to create mode.
@@ -114,7 +117,10 @@ namespace PersonalBudget
                                 // id.
                                 editableRevenue = (from t in db.GetTable<Revenue>() where t.RevenueId == revenueId select t).Single();
 
-                                FillTextBlocks();
+                                // The stored values are loaded once per visit, so edits made before
+                                // the date or account picker's page opened are kept on the way back.
+                                if (GlobalVariables.needUpdateDate)
+                                    FillTextBlocks();
                             }
                         }
                     }

@@ -108,7 +108,10 @@ namespace PersonalBudget {
 			// through a parsed value of false.
 			if (NavigationContext.QueryString.ContainsKey("new") && !bool.TryParse(NavigationContext.QueryString["new"], out isNew)) {
 				isNew = true;
-
+			}
+			// A new spending starts on the current start date; coming back from the date picker's
+			// page keeps the picked date.
+			if (isNew && e.NavigationMode == NavigationMode.New) {
 				this.SpendingDate.Value = GlobalVariables.currentStartDate;
 			}
 
@@ -193,14 +196,18 @@ namespace PersonalBudget {
 				expenseIdx = GetExpenseIndex(db, currentSpending.Item.ItemId, currentSpending.Category);
 			}			
 
-			this.SpendingAccount.SelectedIndex = accountIdx;
-			this.SpendingCategory.SelectedIndex = categoryIndx;
-			this.SpendingExpense.SelectedIndex = expenseIdx;			
+			// The stored values are loaded once per visit (see the date below), so edits made
+			// before a picker's or the camera's page opened are kept on the way back.
+			if (GlobalVariables.needUpdateDate == true) {
+				this.SpendingAccount.SelectedIndex = accountIdx;
+				this.SpendingCategory.SelectedIndex = categoryIndx;
+				this.SpendingExpense.SelectedIndex = expenseIdx;			
 
-			// Always shows one decimal with a dot whatever the culture, e.g. 12.5 becomes "12.5"
-			// rather than "12,5", so the save parser reads it back.
-			this.SpendingSum.Text = currentSpending.Sum.ToString("0.0").Replace(",", ".");
-			this.SpendingDescrition.Text = currentSpending.Description;
+				// Shows the whole sum with a dot whatever the culture, e.g. 12.55 becomes "12.55"
+				// rather than "12,55", so the save parser reads back the same amount.
+				this.SpendingSum.Text = currentSpending.Sum.ToString(CultureInfo.InvariantCulture);
+				this.SpendingDescrition.Text = currentSpending.Description;
+			}
 
 			PhotoCamera camera = Microsoft.Devices.Camera.IsCameraTypeSupported(CameraType.Primary) ? new Microsoft.Devices.PhotoCamera(Microsoft.Devices.CameraType.Primary) : null;
 			if (camera != null) {
@@ -212,6 +219,8 @@ namespace PersonalBudget {
 				else if (currentSpending.Photo != null) {
 					this.SpendingPinedImage.Source = ConvertToImage(currentSpending.Photo.ToArray<byte>());
 				}
+				// The camera was opened only for this check; releasing it lets the camera page use it.
+				camera.Dispose();
 			}
 
 			// OnNavigatedTo sets this flag on a new visit. The stored date is loaded only then, so

@@ -92,8 +92,11 @@ namespace PersonalBudget
             if (this.NavigationContext.QueryString.ContainsKey("new") && !Boolean.TryParse(NavigationContext.QueryString["new"], out isNew))
             {
                 isNew = true;
-                this.TransferDate.Value = GlobalVariables.currentStartDate;
             }
+            // A new transfer starts on the current start date; coming back from the date picker's
+            // page keeps the picked date.
+            if (isNew && e.NavigationMode == NavigationMode.New)
+                this.TransferDate.Value = GlobalVariables.currentStartDate;
             #endregion
 
             if (!isNew)
@@ -115,7 +118,10 @@ namespace PersonalBudget
                             {
                                 // Single requires exactly one transfer with this id.
                                 Transfer currentTransfer = db.GetTable<Transfer>().Single(t => t.TransferId == currentTransferId);
-                                FillTextBlocks(currentTransfer);
+                                // The stored values are loaded once per visit, so edits made before
+                                // a picker's page opened are kept on the way back.
+                                if (GlobalVariables.needUpdateDate)
+                                    FillTextBlocks(currentTransfer);
                             }
                         }
                     }
@@ -204,6 +210,14 @@ namespace PersonalBudget
             // 12.5, and a leading minus cannot be entered.
             string spendingSumString = TransferSum.Text.Replace(',', '.').Replace('-', '.');
             #endregion
+
+            // Both accounts must be picked; OK leaves without saving and Cancel stays to pick them.
+            if (fromAccId == -1 || toAccId == -1)
+            {
+                if (MessageBox.Show(AppResources.MESSAGE_CONFIRM_UNFILLED_FIELDS, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                    ReturnToMainPage();
+                return;
+            }
 
             double parsingResult;
             // Input that does not parse leaves the page open and nothing is saved.

@@ -37,7 +37,7 @@ namespace PersonalBudget
                 CameraButtons.ShutterKeyReleased += CameraButtons_ShutterKeyReleased;
                 // The camera feed is landscape while the page is portrait only, so the viewfinder
                 // brush is turned a quarter turn around its centre.
-                viewfinderTransform.Rotation += 90;
+                viewfinderTransform.Rotation = 90;
                 viewfinderBrush.SetSource(cam);
             }
             else
@@ -91,7 +91,11 @@ namespace PersonalBudget
         {
             if (cam != null)
             {
-                // Releases the camera on leaving the page so that other pages and apps can use it.
+                // Releases the camera on leaving the page so that other pages and apps can use it,
+                // and unhooks the static shutter events that OnNavigatedTo hooks again.
+                CameraButtons.ShutterKeyHalfPressed -= CameraButtons_ShutterKeyHalfPressed;
+                CameraButtons.ShutterKeyPressed -= CameraButtons_ShutterKeyPressed;
+                CameraButtons.ShutterKeyReleased -= CameraButtons_ShutterKeyReleased;
                 cam.Dispose();
             }
         }

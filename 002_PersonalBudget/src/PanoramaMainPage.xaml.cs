@@ -242,9 +242,17 @@ namespace PersonalBudget
                 Period period = new Period(DateTime.Now, DateTime.Now);
                 try 
                 {
-                    // Unlike the other lists, the stored transfer range is used as saved, with no
-                    // refresh for "T" or "Y".
+                    // As for the other lists, "T" and "Y" are moved to the current day.
                     period = (Period)Profile.GetValue("TransferPeriod");                    
+                    switch (period.str)
+                    {
+                        case "T":
+                            period.start = period.end = DateTime.Now;
+                            break;
+                        case "Y":
+                            period.start = period.end = DateTime.Now.AddDays(-1);
+                            break;
+                    }
                 }
                 catch (Exception) {
                     period.str = "T";
@@ -1136,7 +1144,7 @@ namespace PersonalBudget
             _plannedSpendings.Clear();
             // Spendings dated after today count as planned, matching the split made in
             // FillCollections.
-            _plannedSpendings = new ObservableCollection<Spending>(from spending in db.Spendings where spending.Date > DateTime.Now.Date select spending);
+            _plannedSpendings = new ObservableCollection<Spending>(from spending in db.Spendings where spending.Date >= DateTime.Now.Date.AddDays(1) select spending);
             lbPlannedSpendings.ItemsSource = PlannedSpendings;
         }
 

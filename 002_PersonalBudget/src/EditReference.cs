@@ -135,7 +135,7 @@ namespace PersonalBudget
                             // other exception is swallowed with no message.
                             if(ex.Message.Contains("The primary key value cannot be deleted because references to this key still exist."))
                             {
-                                MessageBox.Show("DELETE_ALL_ITEMS_FROM_CATEGORY_BEFORE_DELETE_CATEGORY_ERROR");
+                                MessageBox.Show(String.Format(AppResources.MESSAGE_ERROR_USED_EXPENSE_GROUP, selectedCategory.Name));
                             }
                         }
                     }
@@ -359,7 +359,7 @@ namespace PersonalBudget
                                 {
                                     if (ex.Message.Contains("The primary key value cannot be deleted because references to this key still exist."))
                                     {
-                                        MessageBox.Show("DELETE_ALL_ITEMS_FROM_CATEGORY_BEFORE_DELETE_CATEGORY_ERROR");
+                                        MessageBox.Show(String.Format(AppResources.MESSAGE_ERROR_USED_EXPENSE, selectedExpense.Name));
                                     }
                                 }
                             }

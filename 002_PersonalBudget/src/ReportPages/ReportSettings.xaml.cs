@@ -73,6 +73,7 @@ namespace PersonalBudget.ReportPages
             }
             catch (Exception exc)
             {
+                MessageBox.Show (exc.Message);
             }
         }
 

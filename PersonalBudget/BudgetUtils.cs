@@ -106,9 +106,9 @@ namespace PersonalBudget
         public static DateTime currentEndDate = DateTime.Now;
         public static bool needUpdateDate = true;
         /// <summary>
-        /// Despite its name this holds binary data, and it is null until something assigns it.
+        /// The photo last taken on the camera page; it is null until something assigns it.
         /// </summary>
-        public static System.Data.Linq.Binary imageAsBase64String = null;
+        public static System.Data.Linq.Binary capturedPhoto = null;
 
         /// <summary>
         /// Each Period starts with start == end, both at the moment GlobalVariables is first used.

@@ -116,14 +116,14 @@ namespace PersonalBudget
             BinaryReader reader = new BinaryReader(e.ImageStream);
             // The whole stream is read into memory; the length is cast to int, so images up to
             // int.MaxValue bytes are read in one call.
-            byte[] rawBase64 = reader.ReadBytes((int)e.ImageStream.Length);
-            Binary data = new Binary(rawBase64);
+            byte[] rawBytes = reader.ReadBytes((int)e.ImageStream.Length);
+            Binary data = new Binary(rawBytes);
             reader.Close();
             reader.Dispose();
 
             // Each capture replaces the previously held image; only the latest photo is kept for
             // attaching.
-            GlobalVariables.imageAsBase64String = data;
+            GlobalVariables.capturedPhoto = data;
 
             Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
@@ -134,8 +134,8 @@ namespace PersonalBudget
         public static Binary ConvertToBytes(ContentReadyEventArgs e)
         {
             BinaryReader reader = new BinaryReader(e.ImageStream);
-            byte[] rawBase64 = reader.ReadBytes((int)e.ImageStream.Length);
-            Binary data = new Binary(rawBase64);
+            byte[] rawBytes = reader.ReadBytes((int)e.ImageStream.Length);
+            Binary data = new Binary(rawBytes);
             reader.Close();
             reader.Dispose();
 

@@ -103,19 +103,19 @@ namespace PersonalBudget
             // when the rest of the query string is missing or invalid.
             TryGetReturnPage();
 
-            string temp;
+            string queryValue;
 
             // A "new" value that does not parse, such as "yes", falls back to creating a record.
             // With no "new" key at all, isNew keeps its previous value.
-            if (this.NavigationContext.QueryString.TryGetValue("new", out temp) && !Boolean.TryParse(temp, out isNew))
+            if (this.NavigationContext.QueryString.TryGetValue("new", out queryValue) && !Boolean.TryParse(queryValue, out isNew))
                 isNew = true;
 
             // Both "new=false" and a numeric categoryid are needed to edit; anything else leaves
             // the page in create mode.
-            if (!isNew && this.NavigationContext.QueryString.TryGetValue("categoryid", out temp))
+            if (!isNew && this.NavigationContext.QueryString.TryGetValue("categoryid", out queryValue))
             {
                 int categoryId;
-                if (Int32.TryParse(temp, out categoryId))
+                if (Int32.TryParse(queryValue, out categoryId))
                 {
                     using (TransactionDataContext context = new TransactionDataContext())
                     {

@@ -107,22 +107,22 @@ namespace PersonalBudget
                     var results = from t in db.Categories where t.CategoryId == selectedCategory.CategoryId select t;
                     // Single throws when no row matches, for example if the category was removed
                     // elsewhere, so the null check below never sees null.
-                    var resultstr = results.Single<Category>();
-                    var sigings = from i in db.Transactions where i.Category.CategoryId == resultstr.CategoryId select i;
+                    var category = results.Single<Category>();
+                    var items = from i in db.Transactions where i.Category.CategoryId == category.CategoryId select i;
                     // A group that still has expense items is refused before asking the user, so
                     // the confirmation only appears for groups that can really be deleted.
-                    if (sigings.Count() > 0)
+                    if (items.Count() > 0)
                     {
                         MessageBox.Show(String.Format(AppResources.MESSAGE_ERROR_USED_EXPENSE_GROUP, selectedCategory.Name));
                     }
-                    else if (resultstr != null)
+                    else if (category != null)
                     {
                         try
                         {
                             var result = MessageBox.Show(String.Format(AppResources.MESSAGE_CONFIRM_DELETING_EXPENSE_GROUP, selectedCategory.Name), "", MessageBoxButton.OKCancel);
                             if (result == MessageBoxResult.OK)
                             {
-                                db.Categories.DeleteOnSubmit(resultstr);
+                                db.Categories.DeleteOnSubmit(category);
                                 db.SubmitChanges();
                                 // The list is updated only after SubmitChanges succeeds, keeping
                                 // the screen in step with the database.
@@ -346,12 +346,12 @@ namespace PersonalBudget
                             var results = from t in db.Transactions where t.ItemId == selectedExpense.ItemId select t;
                             // Single throws when the item is gone, so the null check below never
                             // sees null.
-                            var resultstr = results.Single<TransactionItem>();
-                            if (resultstr != null)
+                            var expense = results.Single<TransactionItem>();
+                            if (expense != null)
                             {
                                 try
                                 {
-                                    db.Transactions.DeleteOnSubmit(resultstr);
+                                    db.Transactions.DeleteOnSubmit(expense);
                                     db.SubmitChanges();
                                     _expenses.Remove(selectedExpense);
                                 }

@@ -79,11 +79,11 @@ namespace PersonalBudget
             base.OnNavigatedTo(e);
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
                 GlobalVariables.needUpdateDate = true;
-            string test;
+            string queryValue;
             // A missing or unparsable "new" value leaves the page in create mode.
-            if (this.NavigationContext.QueryString.TryGetValue("new", out test))
+            if (this.NavigationContext.QueryString.TryGetValue("new", out queryValue))
             {
-                if (!bool.TryParse(test, out isNew))
+                if (!bool.TryParse(queryValue, out isNew))
                 {
                     isNew = true;
                 }
@@ -97,10 +97,10 @@ namespace PersonalBudget
             // to create mode.
             if (!isNew)
             {
-                if (this.NavigationContext.QueryString.TryGetValue("revenueid", out test))
+                if (this.NavigationContext.QueryString.TryGetValue("revenueid", out queryValue))
                 {
                     int revenueId;
-                    if (int.TryParse(test, out revenueId))
+                    if (int.TryParse(queryValue, out revenueId))
                     {
                         using (TransactionDataContext db = new TransactionDataContext())
                         {

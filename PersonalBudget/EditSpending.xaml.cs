@@ -160,7 +160,7 @@ namespace PersonalBudget {
 		protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) {
 			// Clears the shared photo buffer so a photo held there is not attached to the next
 			// spending opened on this page.
-			GlobalVariables.imageAsBase64String = null;
+			GlobalVariables.capturedPhoto = null;
 			base.OnNavigatedFrom(e);
 		}
 
@@ -213,8 +213,8 @@ namespace PersonalBudget {
 			if (camera != null) {
 				// A photo in the shared buffer wins over the stored one, so a new photo is shown
 				// while editing.
-				if (GlobalVariables.imageAsBase64String != null) {
-					this.SpendingPinedImage.Source = ConvertToImage(GlobalVariables.imageAsBase64String.ToArray());
+				if (GlobalVariables.capturedPhoto != null) {
+					this.SpendingPinedImage.Source = ConvertToImage(GlobalVariables.capturedPhoto.ToArray());
 				}
 				else if (currentSpending.Photo != null) {
 					this.SpendingPinedImage.Source = ConvertToImage(currentSpending.Photo.ToArray<byte>());
@@ -335,22 +335,22 @@ namespace PersonalBudget {
 		private void abSave_Click(object sender, EventArgs e) {
 
 			var validationSuccess = true;
-			var unquotedFields = new StringBuilder();
+			var unfilledFields = new StringBuilder();
 			using (var db = new TransactionDataContext()) {
 				if (!db.DatabaseExists()) {
 					db.CreateDatabase();
 				}
 				bool confirmToSave = true;
 				if (SpendingAccount.SelectedIndex == -1) {
-					unquotedFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_ACCOUNT + ", ");
+					unfilledFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_ACCOUNT + ", ");
 					validationSuccess = false;
 				}
 				if (SpendingCategory.SelectedIndex == -1) {
-					unquotedFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_CATEGORY + ", ");
+					unfilledFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_CATEGORY + ", ");
 					validationSuccess = false;
 				}
 				if (SpendingExpense.SelectedIndex == -1) {
-					unquotedFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_EXPENSE);
+					unfilledFields.Append(PersonalBudget.Localization.AppResources.FIELDNAME_EXPENSE);
 					validationSuccess = false;
 				}
 
@@ -378,8 +378,8 @@ namespace PersonalBudget {
 								Sum = sum,
 							};
 							
-							if (GlobalVariables.imageAsBase64String != null) {
-								newSpending.Photo = GlobalVariables.imageAsBase64String.ToArray();
+							if (GlobalVariables.capturedPhoto != null) {
+								newSpending.Photo = GlobalVariables.capturedPhoto.ToArray();
 							}
 
 							// Dates are compared by day only. Planned spendings in the past and
@@ -418,8 +418,8 @@ namespace PersonalBudget {
 							current.Item = itemToBeSaved;
 							current.Sum = sum;
 							
-							if (GlobalVariables.imageAsBase64String != null) {
-								current.Photo = GlobalVariables.imageAsBase64String.ToArray();
+							if (GlobalVariables.capturedPhoto != null) {
+								current.Photo = GlobalVariables.capturedPhoto.ToArray();
 							} 
 
 							if (this.isPlanned == true && current.Date.Date < DateTime.Now.Date.Date) {
@@ -446,7 +446,7 @@ namespace PersonalBudget {
 				else {
 					// With unfilled fields nothing is stored; OK only leaves the page and Cancel
 					// stays.
-					var res = MessageBox.Show(string.Format(PersonalBudget.Localization.AppResources.MESSAGE_CONFIRM_UNFILLED_FIELDS, unquotedFields.ToString()), "", MessageBoxButton.OKCancel);						
+					var res = MessageBox.Show(string.Format(PersonalBudget.Localization.AppResources.MESSAGE_CONFIRM_UNFILLED_FIELDS, unfilledFields.ToString()), "", MessageBoxButton.OKCancel);						
 					confirmToSave = res == MessageBoxResult.OK;
 				}
 

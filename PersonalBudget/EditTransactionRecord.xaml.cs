@@ -154,10 +154,10 @@ namespace PersonalBudget
             
             base.OnNavigatedTo(e);
             TryGetReturnPage();
-            string newValueAsString;
-            if (NavigationContext.QueryString.TryGetValue("new", out newValueAsString))
+            string queryValue;
+            if (NavigationContext.QueryString.TryGetValue("new", out queryValue))
             {
-                if (!Boolean.TryParse(newValueAsString, out isNew))
+                if (!Boolean.TryParse(queryValue, out isNew))
                 {
                     isNew = true;
                 }
@@ -167,9 +167,9 @@ namespace PersonalBudget
             if (!isNew)
             {
                 if (NavigationContext.QueryString.TryGetValue("expenseid",
-                                                              out newValueAsString))
+                                                              out queryValue))
                 {
-                    if (!int.TryParse(newValueAsString, out this.editingExpenseId))
+                    if (!int.TryParse(queryValue, out this.editingExpenseId))
                     {
                         isNew = true;
                     }

@@ -167,15 +167,15 @@ namespace PersonalBudget
         }
 
         /// <summary>
-        /// Returns the position of account p in database enumeration order, or 0 when it is absent,
-        /// which selects the first account. Example: ids 3, 7, 9 and p = 7 give 1.
+        /// Returns the position of the account with this id in database enumeration order, or 0 when
+        /// it is absent, which selects the first account. Example: ids 3, 7, 9 and id = 7 give 1.
         /// </summary>
-        private int GetAccountIndex(TransactionDataContext db, int p)
+        private int GetAccountIndex(TransactionDataContext db, int id)
         {
             int result = 0;
             foreach (Account item in db.Accounts.Select(t => t))
             {
-                if (item.AccountId != p)
+                if (item.AccountId != id)
                 {
                     result++;
                 }
@@ -208,7 +208,7 @@ namespace PersonalBudget
             DateTime transferDate = (DateTime)TransferDate.Value;
             // Both ',' and '-' become the decimal point, so "12,50" and "12-50" both parse as
             // 12.5, and a leading minus cannot be entered.
-            string spendingSumString = TransferSum.Text.Replace(',', '.').Replace('-', '.');
+            string transferSumString = TransferSum.Text.Replace(',', '.').Replace('-', '.');
             #endregion
 
             // Both accounts must be picked; OK leaves without saving and Cancel stays to pick them.
@@ -221,7 +221,7 @@ namespace PersonalBudget
 
             double parsingResult;
             // Input that does not parse leaves the page open and nothing is saved.
-            if (!double.TryParse(spendingSumString, NumberStyles.Number, CultureInfo.InvariantCulture, out parsingResult))
+            if (!double.TryParse(transferSumString, NumberStyles.Number, CultureInfo.InvariantCulture, out parsingResult))
                 return;
 
             Transfer newTransfer = new Transfer();

@@ -21,7 +21,6 @@ namespace PersonalBudget
             InitializeComponent();
         }
 
-        int photoCounter = 0;
         PhotoCamera cam;
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -105,9 +104,6 @@ namespace PersonalBudget
         /// </summary>
         private void cam_CaptureImageAvailable(object sender, ContentReadyEventArgs e)
         {
-            photoCounter++;
-            string fileName = photoCounter + ".jpg";
-
             Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
                 txtMessage.Text = AppResources.CAMERA_SAVING;

@@ -68,7 +68,7 @@ namespace PersonalBudget
                 else
                 {
                     // Update an existing category
-                    Category CategoryToEdit = (from Category c in context.Categories where c.CategoryId == editableCategory.CategoryId select c).Single();
+                    Category CategoryToEdit = (from c in context.Categories where c.CategoryId == editableCategory.CategoryId select c).Single();
                     
                     CategoryToEdit.Name = CategoryName.Text;
                     CategoryToEdit.Description = CategoryDescription.Text;

@@ -158,8 +158,7 @@ namespace PersonalBudget
 
             base.OnNavigatedTo(e);
 
-            bool bvar = TryParseReturnPage();
-            if (bvar == false)
+            if (!TryParseReturnPage())
             {
                 // With no returnpage in the query string the back button goes to the main panorama
                 // page.
@@ -175,11 +174,7 @@ namespace PersonalBudget
         }
         private bool TryParseReturnPage()
         {
-            bool retVal = false;
-
-            retVal = NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
-
-            return retVal;
+            return NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
         }
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {

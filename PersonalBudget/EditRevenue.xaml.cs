@@ -140,9 +140,7 @@ namespace PersonalBudget
 
         private bool TryParseReturnPage()
         {
-            bool result = false;
-            result = this.NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
-            return result;
+            return this.NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
         }
 
         private void FillTextBlocks()

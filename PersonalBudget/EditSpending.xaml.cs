@@ -151,10 +151,7 @@ namespace PersonalBudget {
 		}
 
 		private bool TryParseReturnPage() {
-			bool result = false;
-			result = NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
-
-			return result;
+			return NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
 		}
 
 		protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) {

@@ -99,18 +99,16 @@ namespace PersonalBudget
                 if (ExpenseCategory.SelectedIndex != -1)
                 {
                     TransactionItem transaction;
-                    TransactionItem newTransaction;
                     int categoryId = ((Category)ExpenseCategory.SelectedItem).CategoryId;
                     if (isNew)
                     {
-                        newTransaction = new TransactionItem()
+                        transaction = new TransactionItem()
                         {
                             Description = ExpenseDescription.Text,
                             Name = ExpenseName.Text,
                             Category = db.Categories.Where(t => t.CategoryId == categoryId).Single(),
                             IsSpending = true
                         };
-                        transaction = newTransaction;
                         db.Transactions.InsertOnSubmit(transaction);
                     }
                     else

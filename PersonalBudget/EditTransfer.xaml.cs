@@ -143,9 +143,7 @@ namespace PersonalBudget
 
         private bool TryParseReturnPage()
         {
-            var tryParseResult = false;
-            tryParseResult = this.NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
-            return tryParseResult;
+            return this.NavigationContext.QueryString.TryGetValue("returnpage", out returnpage);
         }
 
         private void FillTextBlocks(Transfer currentTransfer)

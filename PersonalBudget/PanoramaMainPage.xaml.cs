@@ -120,8 +120,7 @@ namespace PersonalBudget
                 {
                     period.str = "T";
                 }
-                double result = 0;
-                result = _spendings.Where(t => t.Date.Date >= period.start.Date && t.Date.Date <= period.end.Date).Select(t => t.Sum).Sum();
+                double result = _spendings.Where(t => t.Date.Date >= period.start.Date && t.Date.Date <= period.end.Date).Select(t => t.Sum).Sum();
 
                 return result.ToString("0.0").Replace(",", ".");
             }
@@ -183,9 +182,7 @@ namespace PersonalBudget
                 {
                     period.str = "T";
                 }
-                double result = 0;
-
-                result = _revenues.Where(t => t.Date.Date >= period.start.Date && t.Date.Date <= period.end.Date).Select(t => t.Sum).Sum();
+                double result = _revenues.Where(t => t.Date.Date >= period.start.Date && t.Date.Date <= period.end.Date).Select(t => t.Sum).Sum();
                 return result.ToString("0.0").Replace(",", ".");
             }
         }
@@ -227,9 +224,7 @@ namespace PersonalBudget
         {
             get
             {
-                double result = 0;
-
-                result = _plannedSpendings.Select(t => t.Sum).Sum();
+                double result = _plannedSpendings.Select(t => t.Sum).Sum();
 
                 return result.ToString("0.0").Replace(",", ".");
             }
@@ -315,8 +310,7 @@ namespace PersonalBudget
             // income's panorama start
             try
             {
-                Period period = new Period(DateTime.Now, DateTime.Now);
-                period = (Period)Profile.GetValue("RevenuePeriod");
+                Period period = (Period)Profile.GetValue("RevenuePeriod");
                 PeriodIncomes.SelectedItem =
                     PeriodIncomes.Items.OfType<Item>().First(i => i.Value == period.str);
             }
@@ -332,8 +326,7 @@ namespace PersonalBudget
             
             try
             {
-                Period period = new Period(DateTime.Now, DateTime.Now);
-                period = (Period)Profile.GetValue("PlanPeriod");
+                Period period = (Period)Profile.GetValue("PlanPeriod");
                 PeriodPlan.SelectedItem =
                     PeriodPlan.Items.OfType<Item>().First(i => i.Value == period.str);
             }
@@ -348,8 +341,7 @@ namespace PersonalBudget
 
             try
             {
-                Period period = new Period(DateTime.Now, DateTime.Now);
-                period = (Period)Profile.GetValue("SpendingPeriod");
+                Period period = (Period)Profile.GetValue("SpendingPeriod");
                 PeriodSpending.SelectedItem =
                     PeriodSpending.Items.OfType<Item>().First(i => i.Value == period.str);
             }
@@ -364,8 +356,7 @@ namespace PersonalBudget
             //transfer's panorama start
             try
             {
-                Period period = new Period(DateTime.Now, DateTime.Now);
-                period = (Period)Profile.GetValue("TransferPeriod");
+                Period period = (Period)Profile.GetValue("TransferPeriod");
                 PeriodTransfer.SelectedItem =
                     PeriodTransfer.Items.OfType<Item>().First(i => i.Value == period.str);
             }
@@ -764,10 +755,6 @@ namespace PersonalBudget
             result.Add(meat);
             result.Add(fruits);
             result.Add(vegetables);
-            category = null;
-            meat = null;
-            fruits = null;
-            vegetables = null;
 
             return result;
         }
@@ -1444,7 +1431,7 @@ namespace PersonalBudget
             // reset to its old value.
             if (value.Date <= GlobalVariables.currentEndDate.Date)
             {
-                GlobalVariables.currentStartDate = (DateTime)((sender as DatePicker).Value);
+                GlobalVariables.currentStartDate = value;
                 tbSpendingSum.Text = SpendingSum;
                 tbRevenueSum.Text = RevenueSum;
             }

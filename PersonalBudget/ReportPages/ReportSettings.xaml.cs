@@ -67,7 +67,6 @@ namespace PersonalBudget.ReportPages
                 groupsByList.Add (new Item (AppResources.EDITREFERENCEPAGE_PANORAMAITEM_EXPENSE_GROUPS, "G")); 
 
                 GroupBy.ItemsSource = groupsByList;
-                groupsByList = null;
 
                 SetSavedPeriod ();
             }
@@ -82,8 +81,7 @@ namespace PersonalBudget.ReportPages
             // Setting saved settings
             try
             {
-                Item p = new Item (AppResources.REPORT_GRAPH_WEEK, "W");
-                p = (Item)Profile.GetValue ("ReportPeriod" + GlobalVariables.ReportSettings.Type);
+                Item p = (Item)Profile.GetValue ("ReportPeriod" + GlobalVariables.ReportSettings.Type);
                 // Bound once OnNavigatedTo has filled the list, and after the saved period is read:
                 // binding selects the first item, whose handler saves it over the saved one.
                 Period.ItemsSource = periods;
@@ -127,7 +125,7 @@ namespace PersonalBudget.ReportPages
 
                 // With no group selection this throws, the message is shown, and navigation still
                 // goes on with the previous GroupBy value.
-                string _selItem = (GroupBy.SelectedItem as Item).Value as string;
+                string _selItem = (GroupBy.SelectedItem as Item).Value;
                 switch (_selItem)
                 {
                     case "E":
@@ -170,7 +168,7 @@ namespace PersonalBudget.ReportPages
         private void Period_SelectionChanged (object sender, SelectionChangedEventArgs e)
         {
             // Save selected period to settings
-            Item p = new Item(AppResources.REPORT_GRAPH_WEEK, "W");
+            Item p;
 
             if (e.AddedItems.Count > 0)
             {
@@ -179,7 +177,7 @@ namespace PersonalBudget.ReportPages
 
                 GlobalVariables.ReportSettings.Period = p.Value;
 
-                switch ((e.AddedItems[0] as Item).Value as string)
+                switch ((e.AddedItems[0] as Item).Value)
                 {
                     case "W": // Selected default
                         // With the time now at 10 March 15:30, this gives 3 March 00:00 to 10

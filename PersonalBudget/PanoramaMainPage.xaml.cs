@@ -583,7 +583,7 @@ namespace PersonalBudget
                     // A freshly created database already has the current tables, so it is marked
                     // as version 2 straight away and UpdateDatabaseSchema finds nothing to upgrade
                     // next time.
-                    dbUpdater.DatabaseSchemaVersion = 2;
+                    dbUpdater.DatabaseSchemaVersion = Constants.second_with_transfer;
                     dbUpdater.Execute();
                 }
                 else
@@ -663,12 +663,12 @@ namespace PersonalBudget
                         dbUpdater.DatabaseSchemaVersion = 1;
                         dbUpdater.Execute();
                         dbUpdater.AddTable<Transfer>();
-                        dbUpdater.DatabaseSchemaVersion = 2;
+                        dbUpdater.DatabaseSchemaVersion = Constants.second_with_transfer;
                         dbUpdater.Execute();
                         break;
                     case 1:
                         dbUpdater.AddTable<Transfer>();
-                        dbUpdater.DatabaseSchemaVersion = 2;
+                        dbUpdater.DatabaseSchemaVersion = Constants.second_with_transfer;
                         dbUpdater.Execute();
                         break;
                 }
